@@ -204,8 +204,46 @@ namespace NeuralNetFeedForward
             }
         }
 
+        public int digitsTrained = 0;
+        public void trainDigits(List<DigitImage> digits)
+        {
+            foreach (DigitImage d in digits)
+            {
+                inputLayer.setInputs(d);
+                train(1, d.label);
+                ++digitsTrained;
+                if (decreaseRate && digitsTrained > decreaseRateTriggerTotalDigits)
+                {
+                    learningRate = Math.Max(learningRate - learningRateIncrement, learningRateMinimum);
+                }
+            }
+        }
+
+        //returns how many were right; each wrong guess is added to errors
+        public int testDigits(List<DigitImage> digits)
+        {
+            errors.Clear();
+            int right = 0;
+            for (int n = 0; n < digits.Count; ++n)
+            {
+                inputLayer.setInputs(digits[n]);
+                int guessed;
+                double confidence;
+                if (testInference(digits[n].label, out guessed, out confidence))
+                {
+                    ++right;
+                }
+                else
+                {
+                    errors.Add(new inferenceError(digits[n].label, n, guessed, confidence));
+                }
+            }
+            return right;
+        }
+
         public void activate()
         {
+            Utils.activationType = (Utils.ActivationType)activationType;
             hiddenLayer.activate();
             outputLayer.activate();
         }
