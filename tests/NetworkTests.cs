@@ -106,6 +106,11 @@ namespace NeuralNetFeedForward.Tests
             Assert.NotEqual(saved, answers(fresh));
             NeuralNetFeedForward.readWeights(file);
             Assert.Equal(saved, answers(fresh));
+
+            // a value that fails to parse must not leave the file open; the Error box throws where there is no display
+            File.WriteAllText(file, "hidden x\r\n");
+            Record.Exception(() => NeuralNetFeedForward.readWeights(file));
+            File.WriteAllText(file, "");
         }
 
         [Fact]

@@ -118,9 +118,10 @@ namespace NeuralNetFeedForward
         }
         public static void readWeights(string name)
         {
+            StreamReader sr = null;
             try
             {
-                StreamReader sr = new StreamReader(name);
+                sr = new StreamReader(name);
                 string line = sr.ReadLine();
                 int h = 0;
                 int o = 0;
@@ -151,11 +152,17 @@ namespace NeuralNetFeedForward
                     }
                     line = sr.ReadLine();
                 }
-                sr.Close();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error");
+            }
+            finally
+            {
+                if (sr != null)
+                {
+                    sr.Close();
+                }
             }
         }
 
