@@ -51,36 +51,31 @@ namespace squashFunctions
 
         public static double sigmoid(double x)
         {
-            double s =  1.0d / (1 + Math.Exp(-x));
-            return s;
+            return 1.0d / (1 + Math.Exp(-x));
         }
 
         public static double derivativeOfSigmoid(double x)
         {
             double result = sigmoid(x);
-            double d = result * (1 - result);
-            return d;
+            return result * (1 - result);
         }
 
         /// <summary>
         /// With sigmoid output 0.5 (from x = 0), this gives 0.25.
         /// </summary>
-        public static double derivativeOfSigmoidOfX(double sigMoidOfX)
+        public static double derivativeOfSigmoidOfX(double sigmoidOfX)
         {
-            double d = sigMoidOfX * (1 - sigMoidOfX);
-            return d;
+            return sigmoidOfX * (1 - sigmoidOfX);
         }
 
         public static double hyTan(double x)
         {
-            double h = Math.Tanh(x);
-            return h;
+            return Math.Tanh(x);
         }
 
         public static double derivativeOfTanH(double x)
         {
-            double tanh = hyTan(x);
-            return derivativeOfTanHofX(tanh);
+            return derivativeOfTanHofX(hyTan(x));
         }
 
         public static double derivativeOfTanHofX(double tanHofX)
