@@ -87,8 +87,7 @@ namespace NeuralNetFeedForward
             foreach (HiddenNeuron h in hiddenLayer.neurons)
             {
                 total += "hidden ";
-                double[] ws = h.weights;
-                foreach (double w in ws)
+                foreach (double w in h.weights)
                 {
                     total += w.ToString() + " ";
                 }
@@ -97,8 +96,7 @@ namespace NeuralNetFeedForward
             foreach (OutputNeuron o in outputLayer.neurons)
             {
                 total += "output ";
-                double[] ws = o.weights;
-                foreach (double w in ws)
+                foreach (double w in o.weights)
                 {
                     total += w.ToString() + " ";
                 }
@@ -173,11 +171,11 @@ namespace NeuralNetFeedForward
             double shrink = 10.0;
             if (usePositiveWeights)
             {
-                return (double)rand.Next(0, maxNumber) / (adjuster * shrink);
+                return rand.Next(0, maxNumber) / (adjuster * shrink);
             }
             else
             {
-                return ((double)rand.Next(0, maxNumber * 2) - (double)maxNumber) / (adjuster * shrink);
+                return (rand.Next(0, maxNumber * 2) - maxNumber) / (adjuster * shrink);
             }
         }
 
