@@ -22,7 +22,7 @@ namespace NeuralNetFeedForward
         //set this to true to decrease the learning rate as more training occurs to ensure the network converges
         public static bool decreaseRate = false;
         public static double learningRateInitial = 0.01;
-        public double learningRate = 0.01;
+        public double learningRate = learningRateInitial;
         public static double learningRateMinimum = 0.0001;
         public static double learningRateMax = 0.01;
 
